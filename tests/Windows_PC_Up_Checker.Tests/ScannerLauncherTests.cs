@@ -59,6 +59,23 @@ public class ScannerLauncherTests {
     }
 
     [Fact]
+    public void ScanFallsBackAndKeepsOneDiskAsList() {
+        var (_, clipboard, _) = Launch(@"{
+            ""Win32_ComputerSystemProduct"": [ { ""Name"": ""Product X"" } ],
+            ""Win32_ComputerSystem"": [ { ""TotalPhysicalMemory"": 17179869184 } ],
+            ""MSFT_PhysicalDisk"": [ { ""FriendlyName"": ""NVMe Disk"", ""Size"": 512110190592, ""BusType"": ""NVMe"" } ] }", "^PC Up Check - ");
+        JsonNode spec = JsonNode.Parse(clipboard);
+        Assert.Equal("Unknown CPU", (string)spec["CPU"]["Model"]);
+        Assert.Equal("Product X", (string)spec["Motherboard"]["Model"]);
+        Assert.Equal(16, (double)spec["RAM"]["TotalGB"]);
+        JsonArray disks = spec["Disk"].AsArray();
+        Assert.Single(disks);
+        Assert.Equal("NVMe Disk", (string)disks[0]["Model"]);
+        Assert.Equal(477, (double)disks[0]["SizeGB"]);
+        Assert.Equal("NVMe", (string)disks[0]["BusType"]);
+    }
+
+    [Fact]
     public void MissingPowerShellShowsErrorBox() {
         Assert.True(Launch("{}", "^PC Up Check$", withStubs: false).Exited);
     }

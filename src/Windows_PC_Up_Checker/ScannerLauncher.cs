@@ -10,7 +10,7 @@ class ScannerLauncher {
         string psScript = @"
 $finalKey = """"
 try {
-    $envPath = Join-Path $PSScriptRoot "".env""
+    $envPath = Join-Path $PWD "".env""
     if (Test-Path $envPath) {
         $parts = (Get-Content $envPath | Where-Object { $_ -match ""GEMINI_API_KEY"" }) -split ""=""
         if ($parts.Count -ge 2) { $finalKey = $parts[1].Split(""#"")[0].Trim().Trim(""' "").Trim('""') }
@@ -62,7 +62,7 @@ $jsonOut = $specHash | ConvertTo-Json -Depth 10
 $jsonOut | Set-Clipboard
 try {
     $configText = ""const CONFIG = { GeminiKey: '"" + $finalKey + ""' };""
-    [System.IO.File]::WriteAllText((Join-Path $PSScriptRoot ""config.js""), $configText, [System.Text.Encoding]::UTF8)
+    [System.IO.File]::WriteAllText((Join-Path $PWD ""config.js""), $configText, [System.Text.Encoding]::UTF8)
 } catch {}
 ";
         string tempFile = Path.Combine(Path.GetTempPath(), "pcupcheck_scan.ps1");

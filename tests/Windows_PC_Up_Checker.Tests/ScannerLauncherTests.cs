@@ -9,10 +9,11 @@ public class ScannerLauncherTests {
     static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
 
     // Runs the built launcher from a new folder, waits for the box whose title matches, reads the clipboard, closes the box.
-    static (string Folder, string Clipboard, bool Exited) Launch(string repository, string title, bool withStubs = true) {
+    static (string Folder, string Clipboard, bool Exited) Launch(string repository, string title, bool withStubs = true, string dotEnv = null) {
         string folder = Directory.CreateTempSubdirectory().FullName, exe = Path.Combine(folder, "Windows_PC_Up_Checker.exe");
         File.Copy(Path.Combine(Root, "src/Windows_PC_Up_Checker/bin/Debug/net48/Windows_PC_Up_Checker.exe"), exe);
         File.WriteAllText(Path.Combine(folder, "cim.json"), repository);
+        if (dotEnv != null) File.WriteAllText(Path.Combine(folder, ".env"), dotEnv);
         var psi = new ProcessStartInfo("mono", exe);
         string path = Environment.GetEnvironmentVariable("PATH");
         psi.Environment["PATH"] = withStubs ? $"{Root}/stubs:{Environment.GetEnvironmentVariable("HOME")}/.dotnet/tools:{path}" : path;
@@ -37,14 +38,15 @@ public class ScannerLauncherTests {
     }
 
     [Fact]
-    public void ScanPutsSpecOnClipboard() {
-        var (_, clipboard, exited) = Launch(@"{
+    public void ScanPutsSpecOnClipboardAndKeyBesideLauncher() {
+        var (folder, clipboard, exited) = Launch(@"{
             ""Win32_Processor"": [ { ""Name"": ""  Test CPU  "" } ],
             ""Win32_PhysicalMemory"": [ { ""Capacity"": 8589934592 }, { ""Capacity"": 17179869184 } ],
             ""Win32_VideoController"": [ { ""Name"": ""Test GPU"", ""CurrentHorizontalResolution"": 2560, ""CurrentVerticalResolution"": 1440 } ],
             ""Win32_BaseBoard"": [ { ""Product"": ""B-1"" } ],
-            ""Win32_DiskDrive"": [ { ""Model"": ""Disk A"", ""Size"": 500107862016 }, { ""Model"": ""Disk B"", ""Size"": 1000204886016 } ] }", "^PC Up Check - ");
+            ""Win32_DiskDrive"": [ { ""Model"": ""Disk A"", ""Size"": 500107862016 }, { ""Model"": ""Disk B"", ""Size"": 1000204886016 } ] }", "^PC Up Check - ", dotEnv: "GEMINI_API_KEY = \"some-key\" # comment\n");
         Assert.True(exited);
+        Assert.Equal("const CONFIG = { GeminiKey: 'some-key' };", File.ReadAllText(Path.Combine(folder, "config.js")));
         JsonNode spec = JsonNode.Parse(clipboard);
         Assert.Equal("Test CPU", (string)spec["CPU"]["Model"]);
         Assert.Equal(24, (double)spec["RAM"]["TotalGB"]);
@@ -59,11 +61,12 @@ public class ScannerLauncherTests {
     }
 
     [Fact]
-    public void ScanFallsBackAndKeepsOneDiskAsList() {
-        var (_, clipboard, _) = Launch(@"{
+    public void ScanFallsBackWithoutKeyAndKeepsOneDiskAsList() {
+        var (folder, clipboard, _) = Launch(@"{
             ""Win32_ComputerSystemProduct"": [ { ""Name"": ""Product X"" } ],
             ""Win32_ComputerSystem"": [ { ""TotalPhysicalMemory"": 17179869184 } ],
-            ""MSFT_PhysicalDisk"": [ { ""FriendlyName"": ""NVMe Disk"", ""Size"": 512110190592, ""BusType"": ""NVMe"" } ] }", "^PC Up Check - ");
+            ""MSFT_PhysicalDisk"": [ { ""FriendlyName"": ""NVMe Disk"", ""Size"": 512110190592, ""BusType"": ""NVMe"" } ] }", "^PC Up Check - ", dotEnv: "OTHER_KEY=x\n");
+        Assert.Equal("const CONFIG = { GeminiKey: '' };", File.ReadAllText(Path.Combine(folder, "config.js")));
         JsonNode spec = JsonNode.Parse(clipboard);
         Assert.Equal("Unknown CPU", (string)spec["CPU"]["Model"]);
         Assert.Equal("Product X", (string)spec["Motherboard"]["Model"]);

@@ -40,7 +40,7 @@ $vramBytes = if($gpu.AdapterRAM){ [uint64]$gpu.AdapterRAM } else { 0 }
 if ($vramBytes -eq 4294967295 -or $vramBytes -le 4294967296) {
     try {
         $regPath = ""HKLM:\SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}\000*""
-        $regVram = Get-ItemProperty $regPath -ErrorAction SilentlyContinue | Where-Object { $_.HardwareInformation.MemorySize } | Select-Object -ExpandProperty HardwareInformation.MemorySize -First 1
+        $regVram = Get-ItemProperty $regPath -ErrorAction SilentlyContinue | Where-Object { $_.'HardwareInformation.MemorySize' } | Select-Object -ExpandProperty HardwareInformation.MemorySize -First 1
         if ($regVram) { $vramBytes = [uint64]$regVram }
     } catch {}
 }
@@ -49,7 +49,7 @@ $vramGB = [Math]::Round($vramBytes / 1GB)
 $specHash = @{
     ScanTime = Get-Date -Format ""yyyy-MM-dd HH:mm:ss""
     CPU = @{ Model = if($cpu.Name){$cpu.Name.ToString().Trim()}else{""Unknown CPU""}; Cores = if($cpu.NumberOfCores){$cpu.NumberOfCores}else{0}; Threads = if($cpu.NumberOfLogicalProcessors){$cpu.NumberOfLogicalProcessors}else{0} }
-    RAM = @{ TotalGB = if($mem){ [Math]::Round(($mem | Measure-Object -Property Capacity -Sum).Sum / 1GB) } else { [Math]::Round($sysInfo.TotalPhysicalMemory / 1GB) }; Type = ""DDR4""; Speed = if($mem){$mem[0].Speed}else{0}; SlotsUsed = if($mem){$mem.Count}else{1}; TotalSlots = try { (Get-CimInstance Win32_PhysicalMemoryArray -ErrorAction SilentlyContinue).MemoryDevices[0] } catch { 2 } }
+    RAM = @{ TotalGB = if($mem){ [Math]::Round(($mem | Measure-Object -Property Capacity -Sum).Sum / 1GB) } else { [Math]::Round($sysInfo.TotalPhysicalMemory / 1GB) }; Type = switch($mem[0].SMBIOSMemoryType){ 20{""DDR""} 21{""DDR2""} 24{""DDR3""} 34{""DDR5""} default{""DDR4""} }; Speed = if($mem){$mem[0].Speed}else{0}; SlotsUsed = if($mem){$mem.Count}else{1}; TotalSlots = try { (Get-CimInstance Win32_PhysicalMemoryArray -ErrorAction SilentlyContinue).MemoryDevices[0] } catch { 2 } }
     GPU = @{ Model = if($gpu.Name){$gpu.Name}else{""Standard Display Adapter""}; VRAM_GB = $vramGB; DriverVersion = if($gpu.DriverVersion){$gpu.DriverVersion}else{""Unknown""} }
     Disk = @(if($disks){ @($disks | ForEach-Object { @{ Model = if($_.Model){$_.Model}else{$_.FriendlyName}; SizeGB = [Math]::Round($_.Size / 1GB, 0); Health = ""OK""; BusType = if($_.InterfaceType){$_.InterfaceType}else{$_.BusType} } }) } else { @(@{Model=""Primary Storage""; SizeGB=0; Health=""OK""; BusType=""SSD""}) })
     Motherboard = @{ Manufacturer = if($board.Manufacturer){$board.Manufacturer}else{$sysInfo.Manufacturer}; Model = if($board.Product){$board.Product}else{if($board.Name){$board.Name}else{""Generic MB""}} }

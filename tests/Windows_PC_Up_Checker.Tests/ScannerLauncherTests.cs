@@ -41,7 +41,7 @@ public class ScannerLauncherTests {
     public void ScanPutsSpecOnClipboardAndKeyBesideLauncher() {
         var (folder, clipboard, exited) = Launch(@"{
             ""Win32_Processor"": [ { ""Name"": ""  Test CPU  "" } ],
-            ""Win32_PhysicalMemory"": [ { ""Capacity"": 8589934592 }, { ""Capacity"": 17179869184 } ],
+            ""Win32_PhysicalMemory"": [ { ""Capacity"": 8589934592, ""SMBIOSMemoryType"": 34 }, { ""Capacity"": 17179869184, ""SMBIOSMemoryType"": 34 } ],
             ""Win32_VideoController"": [ { ""Name"": ""Test GPU"", ""CurrentHorizontalResolution"": 2560, ""CurrentVerticalResolution"": 1440 } ],
             ""Win32_BaseBoard"": [ { ""Product"": ""B-1"" } ],
             ""Win32_DiskDrive"": [ { ""Model"": ""Disk A"", ""Size"": 500107862016 }, { ""Model"": ""Disk B"", ""Size"": 1000204886016 } ] }", "^PC Up Check - ", dotEnv: "GEMINI_API_KEY = \"some-key\" # comment\n");
@@ -51,6 +51,7 @@ public class ScannerLauncherTests {
         Assert.Equal("Test CPU", (string)spec["CPU"]["Model"]);
         Assert.Equal(24, (double)spec["RAM"]["TotalGB"]);
         Assert.Equal(2, (int)spec["RAM"]["SlotsUsed"]);
+        Assert.Equal("DDR5", (string)spec["RAM"]["Type"]);
         Assert.Equal(2, spec["Disk"].AsArray().Count);
         Assert.Equal("Disk A", (string)spec["Disk"][0]["Model"]);
         Assert.Equal(466, (double)spec["Disk"][0]["SizeGB"]);
